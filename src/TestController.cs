@@ -108,8 +108,7 @@ namespace JalviRel.DeviceInterface.TestController
 
 		public void Connect()
 		{
-			// Calling Connect twice replaces the timer without disposing the earlier one, so both
-			// keep ticking.
+			StopTimer();
 			StartTimer();
 			m_bIsConnected = true;
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using JalviRel.DeviceInterface;
 using JalviRel.DeviceInterface.TestController;
 using Xunit;
@@ -60,5 +61,23 @@ public class TestControllerTests
 		Assert.Equal(xml, controller.SerialisedSettings);
 		controller.SerialisedSettings = "";
 		Assert.Null(controller.Settings);
+	}
+
+	[Fact]
+	public void ConnectTwiceThenDisconnectStopsTicking()
+	{
+		IDeviceController controller = new TestController();
+		ManualResetEvent newValues = new ManualResetEvent(false);
+		controller.NewValues += delegate { newValues.Set(); };
+		controller.Connect();
+		controller.Connect();
+		Assert.True(newValues.WaitOne(5000));
+		Assert.True(controller.IsConnected);
+		// lets both first ticks, 1 ms after each Connect, finish
+		Thread.Sleep(100);
+		controller.Disconnect();
+		Assert.False(controller.IsConnected);
+		newValues.Reset();
+		Assert.False(newValues.WaitOne(1500));
 	}
 }
