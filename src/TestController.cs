@@ -154,10 +154,9 @@ namespace JalviRel.DeviceInterface.TestController
 		/// </summary>
 		protected void StartTimer()
 		{
-			TimerCallback timerCallback = new TimerCallback(TimerTick);
 			// The first tick comes after 1 ms and then every 1000 ms; callbacks run on thread-pool
 			// threads, not the caller's.
-			m_commsTimer = new Timer(timerCallback, null, 1, 1000);
+			m_commsTimer = new Timer(new TimerCallback(TimerTick), null, 1, 1000);
 		}
 
 		/// <summary>
